@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+using System.Diagnostics;
+
+namespace RunGNAngent
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            System.Threading.Thread job = new System.Threading.Thread(new System.Threading.ThreadStart(ThreadFunc));
+            job.Start();
+        }
+
+        private static void ThreadFunc()
+        {
+            try
+            {
+                string targetFilePath = Path.GetDirectoryName(GetGNfilepath()) + "\\GNAngent.exe";
+                while (true)
+                {
+                    if (File.Exists(targetFilePath))
+                    {
+                        Process p = new Process();
+                        p.StartInfo.FileName = targetFilePath;
+                        p.StartInfo.UseShellExecute = true;
+                        p.Start();
+                        break;
+                    }
+                    else
+                    {
+                        System.Threading.Thread.Sleep(1000);
+                    }
+                }
+            }
+            catch
+            {
+            }
+        }
+        private static string GetGNfilepath()
+        {
+            string shortcutPath = Environment.GetFolderPath(Environment.SpecialFolder.Programs) + "\\Google Navigator.lnk";
+            StreamReader shortcutFile = File.OpenText(shortcutPath);
+            string txt = shortcutFile.ReadToEnd();
+            shortcutFile.Close();
+            txt = txt.Substring(4);
+            return txt.Substring(0, txt.Length - 1);
+        }
+    }
+}
