@@ -10,6 +10,7 @@ using System.Data.SQLite;
 using System.Globalization;
 using CsvHelper;
 using CsvHelper.Configuration;
+using CsvHelper.Configuration.Attributes;
 using CsvHelper.TypeConversion;
 using System.Linq;
 using ConfigNamespace;
@@ -25,6 +26,10 @@ namespace navigator
         public static string DBName = "beacon";
         public static string DBPath { get; set; }
 
+        // The API addresses are read from the config file.
+        public static string CardmarketApi { get; set; }
+        public static string ScryfallApi { get; set; }
+
         // Retrieve the credentials stored in the config file.
         public static OAuthCreds oAuthCreds { get; set; }
 
@@ -34,7 +39,7 @@ namespace navigator
             DBPath = Path.Combine(FilePath, DBName + ".db");
             
             // Load client credentials from the config file. 
-            ConfigReader configReader = new ConfigReader(FilePath + "beacon.cfg");
+            ConfigReader configReader = new ConfigReader(Path.Combine(FilePath, "beacon.cfg"));
 
             oAuthCreds = new OAuthCreds
             {
@@ -45,6 +50,8 @@ namespace navigator
                 SignatureMethod = configReader.ReadSetting("signatureMethod"),
                 Version = configReader.ReadSetting("version")
             };
+            CardmarketApi = configReader.ReadSetting("cardmarketApi");
+            ScryfallApi = configReader.ReadSetting("scryfallApi");
 
             // Update the data if no command line argument is supplied.
             if (args.Length == 0)
@@ -85,19 +92,19 @@ namespace navigator
                 {
                     new ApiRequestConfig
                     {
-                        Url = "https://api.cardmarket.com/ws/v2.0/stock/file?idGame=99&isSealed=true",
+                        Url = CardmarketApi + "/stock/file?idGame=99&isSealed=true",
                         XmlSavePath = Path.Combine(filePath, dateStamp + "_nongame_response.xml"),
                         CsvSavePath = Path.Combine(filePath, dateStamp + "_nongame_response.csv")
                     },
                     new ApiRequestConfig
                     {
-                        Url = "https://api.cardmarket.com/ws/v2.0/stock/file?idGame=1&isSealed=true&idLanguage=1",
+                        Url = CardmarketApi + "/stock/file?idGame=1&isSealed=true&idLanguage=1",
                         XmlSavePath = Path.Combine(filePath, dateStamp + "_sealed_response.xml"),
                         CsvSavePath = Path.Combine(filePath, dateStamp + "_sealed_response.csv")
                     },
                     new ApiRequestConfig
                     {
-                        Url = "https://api.cardmarket.com/ws/v2.0/stock/file",
+                        Url = CardmarketApi + "/stock/file",
                         XmlSavePath = Path.Combine(filePath, dateStamp + "_unsealed_response.xml"),
                         CsvSavePath = Path.Combine(filePath, dateStamp + "_unsealed_response.csv")
                     }
@@ -241,7 +248,7 @@ namespace navigator
         private static async Task<string> DownloadScryfallData(string filePath)
         {
             // Define the URL to the Scryfall data
-            string currentJsonUrl = "https://api.scryfall.com/bulk-data";
+            string currentJsonUrl = ScryfallApi + "/bulk-data";
 
             // Initialize HttpClient
             using (var client = new HttpClient())
@@ -1162,7 +1169,7 @@ namespace navigator
                 Console.WriteLine("Error: " + ex.Message);
             }
             CreateScryfallTable(dbPath);
-            AddScryfallDataToDb(filePath + scryfallJSONFileName, dbPath);
+            AddScryfallDataToDb(Path.Combine(filePath, scryfallJSONFileName), dbPath);
         }
     }
 }
