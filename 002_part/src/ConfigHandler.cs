@@ -18,7 +18,7 @@ namespace ConfigNamespace
                 {
                     settings[split[0].Trim()] = split[1].Trim();
                 }
-                else
+                else if (!string.IsNullOrWhiteSpace(line))
                 {
                     throw new Exception("Malformed configuration file.");
                 }

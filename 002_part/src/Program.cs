@@ -114,6 +114,14 @@ namespace navigator
             
             System.Threading.Thread.Sleep(5000);
 
+            // Import only when every request has saved its CSV.
+            ApiRequestConfig missing = requestConfigs.Find(cfg => !File.Exists(cfg.CsvSavePath));
+            if (missing != null)
+            {
+                Console.WriteLine("Error: File " + missing.CsvSavePath + " not found. Skipping import.");
+                return;
+            }
+
             StockDBImport(requestConfigs, dbPath, dateStamp);
         }
 
@@ -242,6 +250,9 @@ namespace navigator
             } catch (Exception e)
             {
                 Console.WriteLine("Error: " + e.Message);
+                // Remove what was saved, so that the next run asks again.
+                File.Delete(config.XmlSavePath);
+                File.Delete(config.CsvSavePath);
             }
         }
 
@@ -590,7 +601,14 @@ namespace navigator
         static void UpdateBeaconData(string dbPath, string dateStamp)
         {
             CreateBeaconTable(dbPath);
-            InsertAggregatedDataIntoBeacon(dbPath, "StockData_" + dateStamp, dateStamp);
+            try
+            {
+                InsertAggregatedDataIntoBeacon(dbPath, "StockData_" + dateStamp, dateStamp);
+            }
+            catch (SQLiteException e)
+            {
+                Console.WriteLine("Error: " + e.Message);
+            }
         }
 
         // Create Scryfall API Table
@@ -1035,12 +1053,16 @@ namespace navigator
 
             try
             {
-                cards = JsonConvert.DeserializeObject<List<ScryfallCard>>(jsonData);
+                cards = JsonConvert.DeserializeObject<List<ScryfallCard>>(jsonData) ?? throw new JsonSerializationException("The file holds no cards.");
             }
-            catch (JsonSerializationException e)
+            catch (JsonException e)
             {
                 Console.WriteLine("Error deserializing JSON: " + e.Message);
+                return;
             }
+
+            // Replace the stored cards only once the file has been read.
+            CreateScryfallTable(dbpath);
 
             // Add data to SQLite database
             using (var conn = new SQLiteConnection($"Data Source={dbpath};Version=3;"))
@@ -1168,7 +1190,10 @@ namespace navigator
             {
                 Console.WriteLine("Error: " + ex.Message);
             }
-            CreateScryfallTable(dbPath);
+            if (string.IsNullOrEmpty(scryfallJSONFileName))
+            {
+                return;
+            }
             AddScryfallDataToDb(Path.Combine(filePath, scryfallJSONFileName), dbPath);
         }
     }

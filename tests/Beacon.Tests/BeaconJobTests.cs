@@ -126,12 +126,16 @@ namespace Beacon.Tests
         }
 
         [Fact]
-        public void WrongSecretIsRefused()
+        public void WrongSecretIsRefusedAndTheOtherJobsStillRun()
         {
             string folder = api.WorkingDirectory("not the secret");
-            string output = Programs.Run(Programs.Beacon, folder, "stock");
+            string output = Programs.Run(Programs.Beacon, folder);
             Assert.Equal(3, output.Split("Error: Unauthorized").Length - 1);
             Assert.Empty(Directory.GetFiles(Path.Combine(folder, "C:\\beacon\\"), "*.xml"));
+            Assert.Contains("not found. Skipping import.", output);
+            Assert.Contains($"no such table: {Stock}", output);
+            Assert.DoesNotContain("Unhandled exception", output);
+            Assert.Equal(new[] { "2" }, Rows(folder, "SELECT COUNT(*) FROM ScryfallData"));
         }
 
         [Fact]
@@ -155,6 +159,16 @@ namespace Beacon.Tests
                 + "json_extract(Legalities, '$.vintage'), json_extract(Legalities, '$.standard'), json_extract(Prices, '$.eur') FROM ScryfallData ORDER BY Id"));
 
             Assert.Contains("already exists. Skipping download.", Programs.Run(Programs.Beacon, folder, "scryfall"));
+            Assert.Equal(2, Rows(folder, "SELECT Id FROM ScryfallData").Count);
+
+            // A truncated bulk file, then no bulk data at all: the cards loaded before stay.
+            string bulkFile = Path.Combine(folder, "C:\\beacon\\", "default-cards-20261218100000.json");
+            File.WriteAllText(bulkFile, File.ReadAllText(bulkFile).Substring(0, 300));
+            Assert.DoesNotContain("Data inserted successfully.", Programs.Run(Programs.Beacon, folder, "scryfall"));
+            Assert.Equal(2, Rows(folder, "SELECT Id FROM ScryfallData").Count);
+            string config = Path.Combine(folder, "C:\\beacon\\", "beacon.cfg");
+            File.WriteAllText(config, File.ReadAllText(config).Replace($"scryfallApi=http://127.0.0.1:{api.Port}", "scryfallApi=http://127.0.0.1:1"));
+            Assert.DoesNotContain("Unhandled exception", Programs.Run(Programs.Beacon, folder, "scryfall"));
             Assert.Equal(2, Rows(folder, "SELECT Id FROM ScryfallData").Count);
         }
 

@@ -12,12 +12,12 @@ namespace Beacon.Tests
         public void ConfigReaderRefusesMalformedLineAndMissingSetting()
         {
             string config = Path.Combine(Programs.NewFolder(), "beacon.cfg");
-            File.WriteAllText(config, "appToken=abc\nappSecret=a=b\n");
+            File.WriteAllText(config, "appToken=abc\n\nappSecret=a=b\n\n");
             ConfigReader reader = new ConfigReader(config);
             Assert.Equal("a=b", reader.ReadSetting("appSecret"));
             Assert.Equal("Setting 'version' not found in the configuration file.", Assert.Throws<Exception>(() => reader.ReadSetting("version")).Message);
 
-            File.WriteAllText(config, "appToken=abc\n\nversion=1.0\n");
+            File.WriteAllText(config, "appToken=abc\nversion\n");
             Assert.Equal("Malformed configuration file.", Assert.Throws<Exception>(() => new ConfigReader(config)).Message);
         }
 

@@ -33,8 +33,9 @@ namespace RunGNAngent
                     }
                 }
             }
-            catch
+            catch (Exception e)
             {
+                Console.WriteLine("Error: " + e.Message);
             }
         }
         private static string GetGNfilepath()
