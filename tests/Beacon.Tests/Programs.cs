@@ -14,8 +14,8 @@ namespace Beacon.Tests
         // The tests run from bin/<configuration>/net10.0/: the programs are built in the same configuration.
         static readonly string Configuration = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)));
 
-        public static readonly string Beacon = Dll("002_part/src", "Beacon");
-        public static readonly string RunGNAgent = Dll("001_RunGNAgent/src/RunGNAgent", "RunGNAgent");
+        public static readonly string Beacon = Dll("src/Beacon", "Beacon");
+        public static readonly string RunGNAgent = Dll("src/RunGNAgent", "RunGNAgent");
         public static readonly string ApiStub = Dll("stubs/ApiStub", "ApiStub");
 
         static string FindRoot(string folder)
