@@ -274,20 +274,20 @@ namespace navigator
                 client.DefaultRequestHeaders.Accept.ParseAdd("application/json");  // Request JSON format
 
                 // Making API request to get download URL
-                var responseBody = await client.GetAsync(currentJsonUrl);
+                var response = await client.GetAsync(currentJsonUrl);
 
                 // Read response
-                string responseBody2 = await responseBody.Content.ReadAsStringAsync();
+                string responseBody = await response.Content.ReadAsStringAsync();
 
                 // Check if the response was successful
-                if (!responseBody.IsSuccessStatusCode)
+                if (!response.IsSuccessStatusCode)
                 {
-                    Console.WriteLine($"Error: {responseBody.StatusCode} - {responseBody2}");
-                    responseBody.EnsureSuccessStatusCode();  // This will throw an HttpRequestException
+                    Console.WriteLine($"Error: {response.StatusCode} - {responseBody}");
+                    response.EnsureSuccessStatusCode();  // This will throw an HttpRequestException
                 }
 
                 // Find the download URL within JSON response
-                var json = System.Text.Json.JsonDocument.Parse(responseBody2).RootElement;
+                var json = System.Text.Json.JsonDocument.Parse(responseBody).RootElement;
                 var downloadUrl = string.Empty;
 
                 foreach (var data in json.GetProperty("data").EnumerateArray())
@@ -975,7 +975,7 @@ namespace navigator
             public string Historicbrawl { get; set; }
 
             [JsonProperty("alchemy")]
-            public string Alchmey { get; set; }
+            public string Alchemy { get; set; }
 
             [JsonProperty("paupercommander")]
             public string PauperCommander { get; set; }

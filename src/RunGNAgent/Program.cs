@@ -8,11 +8,11 @@ namespace RunGNAngent
     {
         static void Main(string[] args)
         {
-            System.Threading.Thread job = new System.Threading.Thread(new System.Threading.ThreadStart(ThreadFunc));
+            System.Threading.Thread job = new System.Threading.Thread(new System.Threading.ThreadStart(WaitForAgentAndStart));
             job.Start();
         }
 
-        private static void ThreadFunc()
+        private static void WaitForAgentAndStart()
         {
             try
             {
