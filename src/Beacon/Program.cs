@@ -154,7 +154,7 @@ namespace navigator
 
             foreach (ApiRequestConfig cfg in requestConfigs)
             {
-                InsertDataFromCsvToDb(Path.ChangeExtension(cfg.CsvSavePath, ".csv"), dbPath, "StockData_" + dateStamp);
+                InsertDataFromCsvToDb(cfg.CsvSavePath, dbPath, "StockData_" + dateStamp);
             }
         }
 
@@ -1049,7 +1049,7 @@ namespace navigator
             string jsonData = File.ReadAllText(jsonFilePath);
 
             // Deserialize JSON data into a list of Card objects
-            List<ScryfallCard> cards = new List<ScryfallCard>();
+            List<ScryfallCard> cards;
 
             try
             {

@@ -8,7 +8,7 @@ namespace RunGNAngent
     {
         static void Main(string[] args)
         {
-            System.Threading.Thread job = new System.Threading.Thread(new System.Threading.ThreadStart(WaitForAgentAndStart));
+            System.Threading.Thread job = new System.Threading.Thread(WaitForAgentAndStart);
             job.Start();
         }
 
